@@ -233,6 +233,20 @@ namespace SceneMgr.Tests
         }
 
         [Fact]
+        public void PauseAndResumeAreReportedAndReachPlayables()
+        {
+            ScenePlayer.Instance.Play();
+            ScenePlayer.Instance.Pause();
+            Assert.Equal(PlayState.Paused, ScenePlayer.Instance.GetScenePlayState(scene));
+            ScenePlayer.Instance.Resume();
+
+            Assert.Equal(PlayState.Playing, ScenePlayer.Instance.GetScenePlayState(scene));
+            Assert.Equal(new[] { "Playing", "Paused", "Playing" }.Select(state => scene.SceneID + ":" + state), stateChanges);
+            Assert.Equal(new[] { "Plain.Pause", "Plain.Resume", "Singleton.Pause", "Singleton.Resume" },
+                HostFixture.Calls.Where(call => !call.EndsWith(".Play")).OrderBy(call => call));
+        }
+
+        [Fact]
         public void StopRestoresCameraAndBindersAndPlayCanStartAgain()
         {
             SceneNodeDescriptor cameraNode = AddPlayCamera(scene.Root, 30);
@@ -364,6 +378,18 @@ namespace SceneMgr.Tests
         }
 
         [Fact]
+        public void UnloadingPlayingSceneStopsIt()
+        {
+            AddNode(scene.Root, withBinder: true);
+            ScenePlayer.Instance.Play();
+
+            scene.Unload();
+
+            Assert.Equal(PlayState.Unknown, ScenePlayer.Instance.GetScenePlayState(scene));
+            Assert.Equal(scene.SceneID + ":Unknown", stateChanges.Last());
+        }
+
+        [Fact]
         public void ObsoleteFacadeFollowsDefaultScene()
         {
             global::Scene.ScenePlayer facade = global::Scene.ScenePlayer.Instance;
@@ -372,8 +398,10 @@ namespace SceneMgr.Tests
             try
             {
                 facade.Play();
-                Assert.Equal(global::Scene.PlayState.Playing, facade.CurrentState);
                 Assert.Same(host.MainCamera, facade.CurrentActivedCamera);
+                facade.Pause();
+                Assert.Equal(global::Scene.PlayState.Paused, facade.CurrentState);
+                facade.Resume();
                 facade.Stop();
             }
             finally
@@ -381,7 +409,7 @@ namespace SceneMgr.Tests
                 facade.OnPlayStateChanged -= reported.Add;
             }
 
-            Assert.Equal(new[] { global::Scene.PlayState.Playing, global::Scene.PlayState.Unknown }, reported);
+            Assert.Equal(new[] { global::Scene.PlayState.Playing, global::Scene.PlayState.Paused, global::Scene.PlayState.Playing, global::Scene.PlayState.Unknown }, reported);
         }
     }
 }

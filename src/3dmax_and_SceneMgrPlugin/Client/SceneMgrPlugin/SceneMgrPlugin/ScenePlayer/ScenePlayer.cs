@@ -306,6 +306,8 @@ namespace SceneMgr
             {
                 sceneStates.Add(scene.SceneID, PlayState.Paused);
             }
+
+            SceneStateChangedEvent?.Invoke(scene, PlayState.Paused);
         }
 
         public void Resume()
@@ -358,6 +360,8 @@ namespace SceneMgr
             {
                 sceneStates.Add(scene.SceneID, PlayState.Playing);
             }
+
+            SceneStateChangedEvent?.Invoke(scene, PlayState.Playing);
         }
 
         public PlayState GetScenePlayState(string guid)
@@ -557,7 +561,7 @@ namespace SceneMgr
 
         private void UnloadSceneEvent(Scene scene, bool isSuccessed)
         {
-            if (!sceneStates.ContainsKey(scene.SceneID))
+            if (sceneStates.ContainsKey(scene.SceneID))
             {
                 Stop(scene);
             }
