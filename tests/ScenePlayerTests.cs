@@ -165,9 +165,11 @@ namespace SceneMgr.Tests
             scene.Root.BeginLoad();
             string log = Log(ScenePlayer.Instance.Play);
             scene.Root.EndLoad(true);
+            ScenePlayer.Instance.Stop();
 
             Assert.Contains("3dp scene has not been totally loaded!", log);
             Assert.Equal(PlayState.Unknown, ScenePlayer.Instance.GetScenePlayState(scene));
+            Assert.Equal(new[] { "Plain.Play", "Plain.Stop" }, HostFixture.Calls.Where(call => call.StartsWith("Plain.")));
         }
 
         [Fact]
@@ -368,6 +370,7 @@ namespace SceneMgr.Tests
             Scene other = SceneManager.Instance.CreateScene();
             SceneNodeDescriptor otherCamera = AddPlayCamera(other.Root);
             ScenePlayer.Instance.Play();
+            other.Root.DeleteNode(AddNode(other.Root));
             Assert.Same(otherCamera.RealObject, ScenePlayer.Instance.CurrentActivedPlayCamera);
 
             other.Root.DeleteNode(otherCamera);

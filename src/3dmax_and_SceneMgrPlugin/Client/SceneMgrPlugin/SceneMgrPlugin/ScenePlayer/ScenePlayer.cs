@@ -199,13 +199,12 @@ namespace SceneMgr
             SceneManager.Instance.SceneCreatedEvent -= SceneCreatedEvent;
             cameraController.DeactivePlayCamera();
             string[] tempSceneStates = sceneStates.Keys.ToArray();
-            if (sceneStates.Count == 0) 
-            { 
-                return; 
-            }
-            foreach (string sceneId in tempSceneStates)
+            if (sceneStates.Count != 0)
             {
-                Stop(sceneId);
+                foreach (string sceneId in tempSceneStates)
+                {
+                    Stop(sceneId);
+                }
             }
 
             foreach (IPlayable playable in PlayableTypeLoader.Instance.LoadedPlayableObjects)
@@ -523,14 +522,14 @@ namespace SceneMgr
                 {
                     sceneStates[mainSceneId] = PlayState.Unknown;
                 }
-            }
 
-            foreach (Scene scene in SceneManager.Instance.Scenes)
-            {
-                if (!scene.SceneID.Equals(mainSceneId))
+                foreach (Scene scene in SceneManager.Instance.Scenes)
                 {
-                    cameraController.ActivePlayCamera(scene);
-                    break;
+                    if (!scene.SceneID.Equals(mainSceneId))
+                    {
+                        cameraController.ActivePlayCamera(scene);
+                        break;
+                    }
                 }
             }
         }
