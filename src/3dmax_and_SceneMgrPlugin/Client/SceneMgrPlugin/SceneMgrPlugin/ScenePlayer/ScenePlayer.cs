@@ -198,10 +198,9 @@ namespace SceneMgr
         {
             SceneManager.Instance.SceneCreatedEvent -= SceneCreatedEvent;
             cameraController.DeactivePlayCamera();
-            string[] tempSceneStates = sceneStates.Keys.ToArray();
             if (sceneStates.Count != 0)
             {
-                foreach (string sceneId in tempSceneStates)
+                foreach (string sceneId in sceneStates.Keys.ToArray())
                 {
                     Stop(sceneId);
                 }
