@@ -71,7 +71,7 @@ namespace SceneMgr
             return result;
         }
 
-        private static void OuputTypeOfComponent(GameObject go)
+        private static void OutputTypeOfComponent(GameObject go)
         {
             Component[] components = go.GetComponents<Component>();
             foreach (Component component in components)
