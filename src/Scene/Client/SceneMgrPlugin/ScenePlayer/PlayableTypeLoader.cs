@@ -52,7 +52,7 @@ namespace SceneMgr
                     continue;
                 }
 
-                PropertyInfo propertyInfo = GetInstance(type);
+                PropertyInfo propertyInfo = GetInstanceProperty(type);
                 if (propertyInfo != null)
                     loadedPlayableObjects.Add(propertyInfo.GetValue(null, null) as IPlayable);
                 else
@@ -68,7 +68,7 @@ namespace SceneMgr
         /// </summary>
         /// <param name="type">指定类型。</param>
         /// <returns>返回<see cref="PropertyInfo"/>。</returns>
-        private PropertyInfo GetInstance(Type type)
+        private PropertyInfo GetInstanceProperty(Type type)
         {
             PropertyInfo[] propertyArray = type.GetProperties();
             foreach (var propertyInfo in propertyArray)
